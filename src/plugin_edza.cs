@@ -33,6 +33,11 @@ namespace plugins
 
         private string protocolo;
 
+        public plugin_edza()
+        {
+            System.Net.ServicePointManager.ServerCertificateValidationCallback = ValidaCertificado;
+        }
+
         public void RetornaURLs(ref string producao, ref string homologacao)
         {
             producao = "http://nfse-producao.example:9090/webservicenfse/nfse/services?wsdl";
@@ -160,6 +165,7 @@ namespace plugins
                 // here.
                 string protocolo = resposta.Substring(ini, fim - ini);
                 nfsetipos.BeltaroConsultarLoteRpsEnvio env = new nfsetipos.BeltaroConsultarLoteRpsEnvio();
+                env.Credenciais = envio.Credenciais;
                 env.ConsultarLoteRpsEnvio = new nfsetipos.ConsultarLoteRpsEnvio();
                 env.ConsultarLoteRpsEnvio.Prestador = new nfsetipos.tcIdentificacaoPrestador();
                 env.ConsultarLoteRpsEnvio.Prestador.CpfCnpj = new nfsetipos.tcCpfCnpj();
@@ -324,8 +330,7 @@ namespace plugins
             // one call.
             int readBytes = stm.Read(buffer, 0, (int)stm.Length);
             resposta = Encoding.UTF8.GetString(buffer);
-            // Logs the city's raw reply, not the converted string assigned to resposta.
-            Log.WriteLine("RESPOSTA convertida\r\n" + xmlResp);
+            Log.WriteLine("RESPOSTA convertida\r\n" + resposta);
         }
 
         /// <summary>
@@ -385,7 +390,7 @@ namespace plugins
 
             int readBytes = stm.Read(buffer, 0, (int)stm.Length);
             resposta = Encoding.UTF8.GetString(buffer);
-            Log.WriteLine("RESPOSTA convertida\r\n" + xmlResp);
+            Log.WriteLine("RESPOSTA convertida\r\n" + resposta);
         }
 
         /// <summary>
@@ -852,18 +857,19 @@ namespace plugins
             {
                 dest.Situacao = 4;
                 dest.Item = new nfsetipos.ConsultarLoteRpsRespostaListaNfse();
-                // Only the first CompNfse of the city's list is converted. A batch with several
-                // RPS comes back with just one invoice.
-                nfsetipos.tcCompNfse[] listaOut = new nfsetipos.tcCompNfse[1];
-                listaOut[0] = new nfsetipos.tcCompNfse();
+                // Every CompNfse of the city's list is converted, one invoice per RPS.
                 nfse_edza.ConsultarLoteRpsRespostaListaNfse listaIn = (nfse_edza.ConsultarLoteRpsRespostaListaNfse)orig.Item;
-
-                listaOut[0].Nfse = new nfsetipos.tcNfse();
-                listaOut[0].Nfse.versao = "2.00";
-                listaOut[0].Nfse.InfNfse = new nfsetipos.tcInfNfse();
-                nfse_edza.tcInfNfse infNfseOrig = listaIn.CompNfse[0].Nfse.InfNfse;
-                nfsetipos.tcInfNfse infNfseDest = listaOut[0].Nfse.InfNfse;
-                ConverteNfse(infNfseOrig, infNfseDest);
+                nfsetipos.tcCompNfse[] listaOut = new nfsetipos.tcCompNfse[listaIn.CompNfse.Length];
+                for (int i = 0; i < listaOut.Length; i++)
+                {
+                    listaOut[i] = new nfsetipos.tcCompNfse();
+                    listaOut[i].Nfse = new nfsetipos.tcNfse();
+                    listaOut[i].Nfse.versao = "2.00";
+                    listaOut[i].Nfse.InfNfse = new nfsetipos.tcInfNfse();
+                    nfse_edza.tcInfNfse infNfseOrig = listaIn.CompNfse[i].Nfse.InfNfse;
+                    nfsetipos.tcInfNfse infNfseDest = listaOut[i].Nfse.InfNfse;
+                    ConverteNfse(infNfseOrig, infNfseDest);
+                }
 
                 ((nfsetipos.ConsultarLoteRpsRespostaListaNfse)dest.Item).CompNfse = listaOut;
             }
@@ -1070,13 +1076,13 @@ namespace plugins
                 nfseDest.ValoresNfse.BaseCalculoSpecified = false;
                 nfseDest.ValoresNfse.AliquotaSpecified = false;
                 nfseDest.ValoresNfse.ValorIssSpecified = false;
-                // Each retention is subtracted only when its Specified flag is false.
+                // Each retention is subtracted only when its Specified flag is set.
                 nfseDest.ValoresNfse.ValorLiquidoNfse = nfseOrig.Servico.Valores.ValorServicos
-                    - (nfseOrig.Servico.Valores.ValorPisSpecified ? 0 : nfseOrig.Servico.Valores.ValorPis)
-                    - (nfseOrig.Servico.Valores.ValorCofinsSpecified ? 0 : nfseOrig.Servico.Valores.ValorCofins)
-                    - (nfseOrig.Servico.Valores.ValorInssSpecified ? 0 : nfseOrig.Servico.Valores.ValorInss)
-                    - (nfseOrig.Servico.Valores.ValorIrSpecified ? 0 : nfseOrig.Servico.Valores.ValorIr)
-                    - (nfseOrig.Servico.Valores.ValorCsllSpecified ? 0 : nfseOrig.Servico.Valores.ValorCsll);
+                    - (nfseOrig.Servico.Valores.ValorPisSpecified ? nfseOrig.Servico.Valores.ValorPis : 0)
+                    - (nfseOrig.Servico.Valores.ValorCofinsSpecified ? nfseOrig.Servico.Valores.ValorCofins : 0)
+                    - (nfseOrig.Servico.Valores.ValorInssSpecified ? nfseOrig.Servico.Valores.ValorInss : 0)
+                    - (nfseOrig.Servico.Valores.ValorIrSpecified ? nfseOrig.Servico.Valores.ValorIr : 0)
+                    - (nfseOrig.Servico.Valores.ValorCsllSpecified ? nfseOrig.Servico.Valores.ValorCsll : 0);
             }
             nfseDest.ValorCreditoSpecified = false;
             if (nfseOrig.PrestadorServico != null && nfseOrig.PrestadorServico.Endereco != null)
