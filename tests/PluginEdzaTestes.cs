@@ -66,6 +66,16 @@ namespace tests
         }
 
         [Fact]
+        public void EnviarLoteRpsSincrono_sem_tentativas_devolve_lote_nao_processado()
+        {
+            IPluginSolucao plugin = new plugins.plugin_edza();
+            string resposta = null;
+            plugin.BeltaroEnviarLoteRpsSincrono(Programa.Le<nfsetipos.BeltaroEnviarLoteRpsEnvio>(Amostra("EnviarLoteRps")), url, null, 0, 0, ref resposta);
+            Assert.Contains("<Situacao>2</Situacao>", resposta);
+            Assert.DoesNotContain("<ListaNfse>", resposta);
+        }
+
+        [Fact]
         public void ConsultarLoteRps_devolve_as_notas_do_protocolo()
         {
             Executa("EnviarLoteRps", false);
