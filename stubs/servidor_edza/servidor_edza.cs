@@ -127,9 +127,14 @@ namespace servidor_edza
                     resposta = new nfse_edza.ConsultarNfseResposta();
                     if (erro == null && notaNumero == null)
                         erro = Mensagem("E78", "NFS-e " + porNumero.NumeroNfse + " nao encontrada.");
-                    nfse_edza.ConsultarNfseRespostaListaNfse lista = new nfse_edza.ConsultarNfseRespostaListaNfse();
-                    lista.CompNfse = new nfse_edza.tcCompNfse[] { Composta(notaNumero) };
-                    ((nfse_edza.ConsultarNfseResposta)resposta).Item = erro ?? (object)lista;
+                    if (erro == null)
+                    {
+                        nfse_edza.ConsultarNfseRespostaListaNfse lista = new nfse_edza.ConsultarNfseRespostaListaNfse();
+                        lista.CompNfse = new nfse_edza.tcCompNfse[] { Composta(notaNumero) };
+                        ((nfse_edza.ConsultarNfseResposta)resposta).Item = lista;
+                    }
+                    else
+                        ((nfse_edza.ConsultarNfseResposta)resposta).Item = erro;
                     break;
                 default:
                     nfse_edza.tcPedidoCancelamento pedido = Le<nfse_edza.CancelarNfseEnvio>(doc).Pedido;
