@@ -450,10 +450,11 @@ namespace plugins
             nfse_edza.CancelarNfseResposta respostaOrig = (nfse_edza.CancelarNfseResposta)xsResposta.Deserialize(stm);
 
             // erros becomes true when the city answers with a message list instead of a
-            // cancellation record.
+            // cancellation record. A message list without a cancellation date is a refusal, and
+            // its messages are handed on.
             nfsetipos.CancelarNfseResposta respostaDest = ConverteCancelarNfseResposta(respostaOrig, xmlResp, ref erros);
 
-            if (!erros)
+            if (!erros || !xmlResp.Contains("DataHoraCancelamento"))
             {
                 stm = new MemoryStream(512000);
                 xs = new XmlSerializer(typeof(nfsetipos.CancelarNfseResposta));
@@ -467,8 +468,8 @@ namespace plugins
             }
             else
             {
-              // On the message-list path the reply is built by hand from the first occurrence of
-              // each tag in the city's raw reply. Every one of Numero, Cnpj, InscricaoMunicipal,
+              // On a message list with a cancellation date the reply is built by hand from the
+              // first occurrence of each tag in the city's raw reply. Every one of Numero, Cnpj, InscricaoMunicipal,
               // CodigoMunicipio and DataHoraCancelamento must be present, or indexing [0] throws.
               XmlDocument xmldoc = new XmlDocument();
               xmldoc.LoadXml(xmlResp);

@@ -111,6 +111,8 @@ namespace tests
             string resposta = Executa("CancelarNfse", true);
             Assert.Contains("<RetCancelamento>", resposta);
             Assert.Contains("versao=\"2.00\"", resposta);
+            resposta = Executa("CancelarNfse", true);
+            Assert.Contains("<Codigo>E79</Codigo>", resposta);
         }
 
         [Fact]
