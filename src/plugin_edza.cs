@@ -468,8 +468,8 @@ namespace plugins
             }
             else
             {
-              // On a message list with a cancellation date the reply is built by hand from the
-              // first occurrence of each tag in the city's raw reply. Every one of Numero, Cnpj, InscricaoMunicipal,
+              // With a cancellation date, the reply is built by hand from the first occurrence of
+              // each tag in the city's raw reply. Every one of Numero, Cnpj, InscricaoMunicipal,
               // CodigoMunicipio and DataHoraCancelamento must be present, or indexing [0] throws.
               XmlDocument xmldoc = new XmlDocument();
               xmldoc.LoadXml(xmlResp);
