@@ -591,14 +591,14 @@ namespace plugins
 //                    7                 6
 
  
-                int z = (int)orig.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico.Servico.CodigoMunicipio;
+                int municipioServico = orig.LoteRps.ListaRps[i].InfDeclaracaoPrestacaoServico.Servico.CodigoMunicipio;
                 // The provider's municipality is read from ComplementoLote, so that section must
                 // be filled for every batch.
-                int y = (int)envio.ComplementoLote.DadosPrestador.Endereco.CodigoMunicipio;
+                int municipioPrestador = envio.ComplementoLote.DadosPrestador.Endereco.CodigoMunicipio;
 
                 // A service rendered in a municipality other than the provider's overrides the
                 // mapping with 2, whatever ExigibilidadeISS was.
-                if (z != y)
+                if (municipioServico != municipioPrestador)
                 {
                     rpsDest.NaturezaOperacao = 2;
                 }
@@ -913,14 +913,14 @@ namespace plugins
             }
             if (orig.Item.GetType() == typeof(nfse_edza.tcCompNfse))
             {
-                nfsetipos.tcCompNfse listaOut = new nfsetipos.tcCompNfse();
-                listaOut.Nfse = new nfsetipos.tcNfse();
-                listaOut.Nfse.InfNfse = new nfsetipos.tcInfNfse();
+                nfsetipos.tcCompNfse compNfse = new nfsetipos.tcCompNfse();
+                compNfse.Nfse = new nfsetipos.tcNfse();
+                compNfse.Nfse.InfNfse = new nfsetipos.tcInfNfse();
                 nfse_edza.tcInfNfse infNfseOrig = ((nfse_edza.tcCompNfse)orig.Item).Nfse.InfNfse;
-                nfsetipos.tcInfNfse infNfseDest = listaOut.Nfse.InfNfse;
+                nfsetipos.tcInfNfse infNfseDest = compNfse.Nfse.InfNfse;
                 ConverteNfse(infNfseOrig, infNfseDest);
 
-                dest.Item = listaOut;
+                dest.Item = compNfse;
             }
             return dest;
         }
@@ -1026,10 +1026,10 @@ namespace plugins
                 erros = false;
                 // The common reply carries only a bare cancellation record with versao "2.00". No
                 // details from the city's record are copied.
-                nfsetipos.tcCancelamentoNfse[] teste = new nfsetipos.tcCancelamentoNfse[1];
-                teste[0] = new nfsetipos.tcCancelamentoNfse();
-                teste[0].versao = "2.00";
-                dest.Item = teste;
+                nfsetipos.tcCancelamentoNfse[] cancelamentos = new nfsetipos.tcCancelamentoNfse[1];
+                cancelamentos[0] = new nfsetipos.tcCancelamentoNfse();
+                cancelamentos[0].versao = "2.00";
+                dest.Item = cancelamentos;
             }
             return dest;
         }
