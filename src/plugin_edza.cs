@@ -117,8 +117,7 @@ namespace plugins
             // nfseDadosMsg, not as a nested XML element.
             inputElement.nfseCabecMsg = CABECALHO;
             inputElement.nfseDadosMsg = xmlStr;
-            proxy_edza.output outputElement = new proxy_edza.output();
-            outputElement = nfse.RecepcionarLoteRps(inputElement);
+            proxy_edza.output outputElement = nfse.RecepcionarLoteRps(inputElement);
             string xmlResp = outputElement.outputXML;
             Log.WriteLine("RESPOSTA\r\n" + xmlResp);
 
@@ -247,8 +246,7 @@ namespace plugins
             proxy_edza.input inputElement = new proxy_edza.input();
             inputElement.nfseCabecMsg = CABECALHO;
             inputElement.nfseDadosMsg = xmlStr;
-            proxy_edza.output outputElement = new proxy_edza.output();
-            outputElement = nfse.ConsultarLoteRps(inputElement);
+            proxy_edza.output outputElement = nfse.ConsultarLoteRps(inputElement);
             string xmlResp = outputElement.outputXML;
             Log.WriteLine("RESPOSTA\r\n" + xmlResp);
 
@@ -304,8 +302,7 @@ namespace plugins
             proxy_edza.input inputElement = new proxy_edza.input();
             inputElement.nfseCabecMsg = CABECALHO;
             inputElement.nfseDadosMsg = xmlStr;
-            proxy_edza.output outputElement = new proxy_edza.output();
-            outputElement = nfse.ConsultarNfsePorRps(inputElement);
+            proxy_edza.output outputElement = nfse.ConsultarNfsePorRps(inputElement);
             string xmlResp = outputElement.outputXML;
             Log.WriteLine("RESPOSTA\r\n" + xmlResp);
 
@@ -326,9 +323,9 @@ namespace plugins
             stm.Seek(0, SeekOrigin.Begin);
             buffer = new byte[stm.Length];
 
-            // readBytes is not checked. The read relies on a MemoryStream returning everything in
-            // one call.
-            int readBytes = stm.Read(buffer, 0, (int)stm.Length);
+            // The count Read returns is not checked. The read relies on a MemoryStream returning
+            // everything in one call.
+            stm.Read(buffer, 0, (int)stm.Length);
             resposta = Encoding.UTF8.GetString(buffer);
             Log.WriteLine("RESPOSTA convertida\r\n" + resposta);
         }
@@ -366,8 +363,7 @@ namespace plugins
             proxy_edza.input inputElement = new proxy_edza.input();
             inputElement.nfseCabecMsg = CABECALHO;
             inputElement.nfseDadosMsg = xmlStr;
-            proxy_edza.output outputElement = new proxy_edza.output();
-            outputElement = nfse.ConsultarNfse(inputElement);
+            proxy_edza.output outputElement = nfse.ConsultarNfse(inputElement);
             string xmlResp = outputElement.outputXML;
             Log.WriteLine("RESPOSTA\r\n" + xmlResp);
 
@@ -388,7 +384,7 @@ namespace plugins
             stm.Seek(0, SeekOrigin.Begin);
             buffer = new byte[stm.Length];
 
-            int readBytes = stm.Read(buffer, 0, (int)stm.Length);
+            stm.Read(buffer, 0, (int)stm.Length);
             resposta = Encoding.UTF8.GetString(buffer);
             Log.WriteLine("RESPOSTA convertida\r\n" + resposta);
         }
@@ -436,8 +432,7 @@ namespace plugins
             proxy_edza.input inputElement = new proxy_edza.input();
             inputElement.nfseCabecMsg = CABECALHO;
             inputElement.nfseDadosMsg = xmlStr;
-            proxy_edza.output outputElement = new proxy_edza.output();
-            outputElement = nfse.CancelarNfse(inputElement);
+            proxy_edza.output outputElement = nfse.CancelarNfse(inputElement);
             string xmlResp = outputElement.outputXML;
             Log.WriteLine("RESPOSTA\r\n" + xmlResp);
 
@@ -462,7 +457,7 @@ namespace plugins
                 stm.Seek(0, SeekOrigin.Begin);
                 buffer = new byte[stm.Length];
 
-                int readBytes = stm.Read(buffer, 0, (int)stm.Length);
+                stm.Read(buffer, 0, (int)stm.Length);
                 resposta = Encoding.UTF8.GetString(buffer);
                 Log.WriteLine("ENVIO convertido\r\n" + xmlResp);
             }
@@ -852,7 +847,7 @@ namespace plugins
                    dest.Situacao = 3;
                 
                 dest.Item = new nfsetipos.ListaMensagemRetorno();
-                ConverteListaMensagemRetorno((nfse_edza.ListaMensagemRetorno)orig.Item, (nfsetipos.ListaMensagemRetorno)dest.Item);
+                ConverteListaMensagemRetorno(lista, (nfsetipos.ListaMensagemRetorno)dest.Item);
             }
             if (orig.Item.GetType() == typeof(nfse_edza.ConsultarLoteRpsRespostaListaNfse))
             {
@@ -942,9 +937,7 @@ namespace plugins
             }
 
 	// NumeroNfseInicial is reduced to a plain integer string before it is sent.
-	var numeroNfse = retornaNumeroNfse(orig.Faixa.NumeroNfseInicial);
-
-	    dest.NumeroNfse = numeroNfse;
+	dest.NumeroNfse = retornaNumeroNfse(orig.Faixa.NumeroNfseInicial);
 
             return dest;
         }
